@@ -511,8 +511,10 @@ namespace RegisterNetDll
 			{
 				bool bResult = RegisterAll();
 
+				// Closing waits until the window has shown; a Close inside Load is ignored under
+				// Mono.
 				if ( bResult == false )
-					this.Close();
+					this.Shown += delegate { this.Close(); };
 			}
 		}
 

@@ -455,7 +455,7 @@ namespace ProjectSelect
 			// Allocates the whole file at once; a file too large for one array throws
 			// OutOfMemoryException here, which Recurse catches to retry with the chunked method.
 			byte[] buffer = new byte[fi.Length];	// 읽어들인 파일이 여기에 저장된다.
-			ICSharpCode.SharpZipLib.Checksums.Crc32 crc32 = new ICSharpCode.SharpZipLib.Checksums.Crc32();
+			ICSharpCode.SharpZipLib.Checksum.Crc32 crc32 = new ICSharpCode.SharpZipLib.Checksum.Crc32();
 			FileStream fileStream = File.OpenRead(fi.FullName);
 			string name;
 			ZipEntry entry;
@@ -496,7 +496,7 @@ namespace ProjectSelect
 			// size.
 			const int len = 100000;
 			int size;
-			ICSharpCode.SharpZipLib.Checksums.Crc32 crc32 = new ICSharpCode.SharpZipLib.Checksums.Crc32();
+			ICSharpCode.SharpZipLib.Checksum.Crc32 crc32 = new ICSharpCode.SharpZipLib.Checksum.Crc32();
 			FileStream fileStream;
 			string name;
 			ZipEntry entry;
@@ -527,7 +527,7 @@ namespace ProjectSelect
 				
 				size = fileStream.Read(buffer, 0, len);
 				if(size == 0) break;
-				crc32.Update(buffer, 0, size);
+				crc32.Update(new ArraySegment<byte>(buffer, 0, size));
 			}
 			entry.Crc = crc32.Value;
 			s.PutNextEntry(entry);
@@ -819,7 +819,7 @@ namespace ProjectSelect
 			DateTime t, FileAttributes attr
 			)
 		{
-			ICSharpCode.SharpZipLib.Checksums.Crc32 crc32 = new ICSharpCode.SharpZipLib.Checksums.Crc32();
+			ICSharpCode.SharpZipLib.Checksum.Crc32 crc32 = new ICSharpCode.SharpZipLib.Checksum.Crc32();
 			ZipEntry entry;
 
 			labelStatus.Text = disp_name;

@@ -190,7 +190,7 @@ namespace NetCommon
 				{
 					// A timeout shows a message and returns false, which lets the caller fall back
 					// to the backup link.
-					MessageDisplay.Show("Network Communication Timeouted on ACK waiting", "Command={0:X04}, Trans={1:X04}, SendIP={2}", send_command, send_trans, send_ip);
+					MessageDisplay.Show("Network Communication Timeouted on ACK waiting", "Command={0:X04}, Trans={1:X04}, SendIP={2}", (ushort)send_command, send_trans, send_ip);
 					return false;
 				}
 
