@@ -104,7 +104,10 @@ namespace NetTools
 					if (sectionLine >= 0)
 						return;
 					if (string.Compare(line.Substring(1, line.Length - 2).Trim(), section, true) == 0)
-						sectionLine = endLine = i + 1;
+					{
+						sectionLine = i;
+						endLine = i + 1;
+					}
 				}
 				else if (sectionLine >= 0 && line.Length > 0)
 				{
