@@ -511,10 +511,8 @@ namespace RegisterNetDll
 			{
 				bool bResult = RegisterAll();
 
-				// Closing waits until the window has shown; a Close inside Load is ignored under
-				// Mono.
 				if ( bResult == false )
-					this.Shown += delegate { this.Close(); };
+					this.Close();
 			}
 		}
 
