@@ -48,7 +48,7 @@ namespace Tests
 			return DialogResult.OK;
 		}
 
-		string[] Run(bool ocx, bool dll, string lang, string arg, string missing = null)
+		string[] Run(bool ocx, bool dll, string lang, string arg, string missing = null, string windir32 = null)
 		{
 			string bin = Path.GetDirectoryName(new Uri(typeof(RegisterNetDllTests).Assembly.CodeBase).LocalPath);
 			foreach (string file in Directory.GetFiles(bin).Where(f => f.EndsWith(".dll") || f.EndsWith(".exe")))
@@ -64,8 +64,8 @@ namespace Tests
 			start.UseShellExecute = false;
 			start.RedirectStandardOutput = true;
 			start.StandardOutputEncoding = System.Text.Encoding.UTF8;
-			start.EnvironmentVariables["WINDIR"] = Path.Combine(Root(), "stubs", "windir");
-			start.EnvironmentVariables["PROCESSOR_ARCHITECTURE"] = "AMD64";
+			start.EnvironmentVariables["WINDIR"] = windir32 ?? Path.Combine(Root(), "stubs", "windir");
+			start.EnvironmentVariables["PROCESSOR_ARCHITECTURE"] = windir32 == null ? "AMD64" : "x86";
 			start.EnvironmentVariables["LANG"] = lang;
 			using (Process process = Process.Start(start))
 			{
@@ -108,6 +108,25 @@ namespace Tests
 				"row ExcelReportData.dll (x86)|Failed|regasm: assembly not found: " + dir + "/ExcelReportData.dll",
 				"row ExcelReportData.dll (x64)|Failed|regasm: assembly not found: " + dir + "/ExcelReportData.dll",
 			}, Run(true, false, "C", "Auto").Where(l => !l.StartsWith("said")));
+		}
+
+		[Fact]
+		public void A32BitWindowsRegistersTheOcxThroughSystem32()
+		{
+			// A 32-bit Windows has no SysWOW64: its regsvr32 is under System32, and only the x86
+			// regasm is there.
+			string stubs = Path.Combine(Root(), "stubs", "windir"), windir = Path.Combine(dir, "windir");
+			string framework = Path.Combine("Microsoft.NET", "Framework", "v2.0.50727");
+			Directory.CreateDirectory(Path.Combine(windir, "System32"));
+			Directory.CreateDirectory(Path.Combine(windir, framework));
+			File.Copy(Path.Combine(stubs, "SysWOW64", "regsvr32.exe"), Path.Combine(windir, "System32", "regsvr32.exe"));
+			File.Copy(Path.Combine(stubs, framework, "regasm.exe"), Path.Combine(windir, framework, "regasm.exe"));
+
+			Assert.Equal(new[]
+			{
+				"row ActiveX\\WebView2AcitveX.ocx|Success|",
+				"row ExcelReportData.dll (x86)|Success|",
+			}, Run(true, true, "C", "x", windir32: windir).Where(l => l.StartsWith("row")));
 		}
 
 		[Theory]

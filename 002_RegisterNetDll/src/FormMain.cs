@@ -358,34 +358,36 @@ namespace RegisterNetDll
 				if (!File.Exists(regasmPath))
 					throw new Exception("regasm not found: " + regasmPath);
 
-				Process p = new Process();
-				p.StartInfo.FileName = regasmPath;
-				// /codebase records the DLL's path in the registry and /tlb exports and registers
-				// a type library.
-				p.StartInfo.Arguments = "\"" + dllPath + "\" /codebase /tlb";
-				p.StartInfo.UseShellExecute = false;
-				p.StartInfo.RedirectStandardOutput = true;
-				p.StartInfo.RedirectStandardError = true;
-				p.StartInfo.CreateNoWindow = true;
-				p.StartInfo.WorkingDirectory = Path.GetDirectoryName(dllPath);
-				p.Start();
-
-				// Both streams are read to the end before WaitForExit, and stdout before stderr.
-				string stdout = p.StandardOutput.ReadToEnd();
-				string stderr = p.StandardError.ReadToEnd();
-				p.WaitForExit();
-
-				if (p.ExitCode == 0)
+				using (Process p = new Process())
 				{
-					sResult = GetLangText("성공", "成功", "成功", "Success");
-				}
-				else
-				{
-					bResult = false;
-					sResult = GetLangText("실패", "失敗", "失败", "Failed");
-					// stderr is preferred as the description; stdout is used only when stderr is
-					// empty.
-					sDesc = string.IsNullOrEmpty(stderr) ? stdout : stderr;
+					p.StartInfo.FileName = regasmPath;
+					// /codebase records the DLL's path in the registry and /tlb exports and registers
+					// a type library.
+					p.StartInfo.Arguments = "\"" + dllPath + "\" /codebase /tlb";
+					p.StartInfo.UseShellExecute = false;
+					p.StartInfo.RedirectStandardOutput = true;
+					p.StartInfo.RedirectStandardError = true;
+					p.StartInfo.CreateNoWindow = true;
+					p.StartInfo.WorkingDirectory = Path.GetDirectoryName(dllPath);
+					p.Start();
+
+					// Both streams are read to the end before WaitForExit, and stdout before stderr.
+					string stdout = p.StandardOutput.ReadToEnd();
+					string stderr = p.StandardError.ReadToEnd();
+					p.WaitForExit();
+
+					if (p.ExitCode == 0)
+					{
+						sResult = GetLangText("성공", "成功", "成功", "Success");
+					}
+					else
+					{
+						bResult = false;
+						sResult = GetLangText("실패", "失敗", "失败", "Failed");
+						// stderr is preferred as the description; stdout is used only when stderr is
+						// empty.
+						sDesc = string.IsNullOrEmpty(stderr) ? stdout : stderr;
+					}
 				}
 			}
 			catch (Exception e)
@@ -424,40 +426,45 @@ namespace RegisterNetDll
 			// OCX는 반드시 32비트 regsvr32(SysWOW64)로 등록해야 합니다.
 			// Application.StartupPath가 x86=SysWOW64 / x64에서 실행되어도 dll/ocx가 32비트 올바르게 처리됩니다.
 			string winDir = Environment.GetEnvironmentVariable("WINDIR");
-			// The OCX is always registered through the regsvr32 under SysWOW64, whichever bitness
-			// this process runs as.
+			// The OCX is registered through the 32-bit regsvr32, whichever bitness this process
+			// runs as: the one under SysWOW64, or under System32 on a 32-bit Windows, which has no
+			// SysWOW64.
 			string regsvr32Path = winDir + @"\SysWOW64\regsvr32.exe";
+			if (!Directory.Exists(winDir + @"\SysWOW64"))
+				regsvr32Path = winDir + @"\System32\regsvr32.exe";
 
 			try
 			{
-				Process p = new Process();
-				p.StartInfo.FileName = regsvr32Path;
-				// /s suppresses regsvr32's own message boxes, so the result comes only from the
-				// exit code.
-				p.StartInfo.Arguments = "/s \"" + sPath + "\"";
-				p.StartInfo.UseShellExecute = false;
-				p.StartInfo.RedirectStandardOutput = true;
-				p.StartInfo.RedirectStandardError = true;
-				p.StartInfo.CreateNoWindow = true;
-				p.StartInfo.WorkingDirectory = Path.GetDirectoryName(sPath);
-				p.Start();
-
-				string stdout = p.StandardOutput.ReadToEnd();
-				string stderr = p.StandardError.ReadToEnd();
-				p.WaitForExit();
-
-				if (p.ExitCode == 0)
+				using (Process p = new Process())
 				{
-					sResult = GetLangText("성공", "成功", "成功", "Success");
-				}
-				else
-				{
-					bResult = false;
-					sResult = GetLangText("실패", "失敗", "失败", "Failed");
-					string errText = (stderr + stdout).Trim();
-					// With no text from regsvr32, the exit code is shown alone as eight hex
-					// digits, for example exit code 5 gives "HRESULT=0x00000005".
-					sDesc = string.IsNullOrEmpty(errText) ? "HRESULT=0x" + p.ExitCode.ToString("X8") : errText + " (HRESULT=0x" + p.ExitCode.ToString("X8") + ")";
+					p.StartInfo.FileName = regsvr32Path;
+					// /s suppresses regsvr32's own message boxes, so the result comes only from the
+					// exit code.
+					p.StartInfo.Arguments = "/s \"" + sPath + "\"";
+					p.StartInfo.UseShellExecute = false;
+					p.StartInfo.RedirectStandardOutput = true;
+					p.StartInfo.RedirectStandardError = true;
+					p.StartInfo.CreateNoWindow = true;
+					p.StartInfo.WorkingDirectory = Path.GetDirectoryName(sPath);
+					p.Start();
+
+					string stdout = p.StandardOutput.ReadToEnd();
+					string stderr = p.StandardError.ReadToEnd();
+					p.WaitForExit();
+
+					if (p.ExitCode == 0)
+					{
+						sResult = GetLangText("성공", "成功", "成功", "Success");
+					}
+					else
+					{
+						bResult = false;
+						sResult = GetLangText("실패", "失敗", "失败", "Failed");
+						string errText = (stderr + stdout).Trim();
+						// With no text from regsvr32, the exit code is shown alone as eight hex
+						// digits, for example exit code 5 gives "HRESULT=0x00000005".
+						sDesc = string.IsNullOrEmpty(errText) ? "HRESULT=0x" + p.ExitCode.ToString("X8") : errText + " (HRESULT=0x" + p.ExitCode.ToString("X8") + ")";
+					}
 				}
 			}
 			catch (Exception e)
