@@ -30,8 +30,9 @@ namespace PictureConversion
             }
 
             // An unreadable or non-image source throws here and ends the process without a message
-            // box.
-            var bitmap = new System.Drawing.Bitmap(sourcePath);
+            // box. The image is read from the file's bytes so the file stays unlocked and can be
+            // the destination too.
+            var bitmap = new System.Drawing.Bitmap(new System.IO.MemoryStream(System.IO.File.ReadAllBytes(sourcePath)));
             // The conversion applies only when the source is a 32bpp RGB BMP, the destination is
             // PNG, and a companion file at the source path plus ".alpha" exists; otherwise the
             // image is saved as loaded.
