@@ -228,7 +228,7 @@ namespace Tests
 		[Fact]
 		public void RestoreRefusesUsedNamesForeignZipsAndEntriesOutside()
 		{
-			string foreign = Zip("foreign.zip", "Project/in.txt"), zip = Zip("made.zip", "Project/in.txt", "Project/../out.txt", "Config/Config.txt");
+			string foreign = Zip("foreign.zip", "Project/in.txt"), zip = Zip("made.zip", "Project/in.txt", "Project/../out.txt", "Project/sub/", "Config/Config.txt");
 			string folder = Path.Combine(dir, "c");
 			Action<Form> toFolder = form => Find<TextBox>(form, "textBoxDirProject").Text = folder;
 
@@ -243,8 +243,9 @@ namespace Tests
 			Assert.False(Directory.Exists(folder));
 			restore = new FormRestore();
 			restore.listParent = List("other", Path.Combine(dir, "other"));
-			Restore(restore, zip, toFolder);
+			Assert.Equal(new[] { "Restore: Restore Now?", "Restore O.K: Restore completed." }, Restore(restore, zip, toFolder));
 			Assert.True(File.Exists(Path.Combine(folder, "in.txt")));
+			Assert.True(Directory.Exists(Path.Combine(folder, "sub")));
 			Assert.False(File.Exists(Path.Combine(dir, "out.txt")));
 		}
 

@@ -310,21 +310,22 @@ namespace ProjectSelect
 		#endregion
 		/// <summary>
 		/// Parses the "Tag,value" lines of the config entry into `config` and `nPlatform`. The
-		/// whole entry is read with one Read of entry.Size bytes. If fewer bytes come back, it
-		/// returns early, leaving the config fields as they were and nPlatform at 0.
+		/// whole entry is read to its end, as its size is -1 when the archive gives it only after
+		/// the data. If the size is known and fewer bytes come back, it returns early, leaving the
+		/// config fields as they were and nPlatform at 0.
 		/// </summary>
 		void LoadConfig(ZipInputStream s, ZipEntry entry, BACKUP_CONFIG config)
 		{
 			// This is reset first, so a config without a ProjectPlatform line, or a short read,
 			// yields platform 0.
 			this.nPlatform	= 0;
-			int		nSize = (int)entry.Size;
-			byte[]	buff = new byte [nSize];
-			if (s.Read(buff, 0, nSize) != nSize)
+			MemoryStream	stream = new MemoryStream();
+			s.CopyTo(stream);
+			if (entry.Size >= 0 && stream.Length != entry.Size)
 			{
 				return;
 			}
-			MemoryStream	stream = new MemoryStream(buff);
+			stream.Position = 0;
 			TextReader		reader = new StreamReader(stream);
 			CommaBlockString	range = new CommaBlockString();
 			string	sTag = "";
@@ -365,36 +366,43 @@ namespace ProjectSelect
 				bool	bFindRegistry = false;
 				bool	bFindConfig = false;
 				BACKUP_CONFIG	config = new BACKUP_CONFIG();
-				while ((entry = zipInputStream.GetNextEntry()) != null)
+				// The file is closed in finally, also when it is not a zip and GetNextEntry throws.
+				try
 				{
-					// Zip tools may store either separator, so each name is tested with both '\'
-					// and '/'. Folder prefixes are tested on their first 8 characters only, for
-					// example "Project\".
-					if (string.Compare(entry.Name, "Registry\\RegistryInfo.txt", true) == 0
-						|| string.Compare(entry.Name, "Registry/RegistryInfo.txt", true) == 0)
+					while ((entry = zipInputStream.GetNextEntry()) != null)
 					{
-						bFindRegistry = true;
-					}
-					else if (string.Compare(entry.Name, 0, "Project\\", 0, 8, true) == 0
-						|| string.Compare(entry.Name, 0, "Project/", 0, 8, true) == 0)
-					{
-						bFindProject = true;
-					}
-					else if (string.Compare(entry.Name, 0, "Program\\", 0, 8, true) == 0
-						|| string.Compare(entry.Name, 0, "Program/", 0, 8, true) == 0)
-					{
-						bFindProgram = true;
-					}
-					else if (string.Compare(entry.Name, "Config\\Config.txt", true) == 0
-						|| string.Compare(entry.Name, "Config/Config.txt", true) == 0)
-					{
-						bFindConfig = true;
-						// This reads the config entry from the same stream position, before
-						// GetNextEntry moves on.
-						this.LoadConfig(zipInputStream, entry, config);
+						// Zip tools may store either separator, so each name is tested with both '\'
+						// and '/'. Folder prefixes are tested on their first 8 characters only, for
+						// example "Project\".
+						if (string.Compare(entry.Name, "Registry\\RegistryInfo.txt", true) == 0
+							|| string.Compare(entry.Name, "Registry/RegistryInfo.txt", true) == 0)
+						{
+							bFindRegistry = true;
+						}
+						else if (string.Compare(entry.Name, 0, "Project\\", 0, 8, true) == 0
+							|| string.Compare(entry.Name, 0, "Project/", 0, 8, true) == 0)
+						{
+							bFindProject = true;
+						}
+						else if (string.Compare(entry.Name, 0, "Program\\", 0, 8, true) == 0
+							|| string.Compare(entry.Name, 0, "Program/", 0, 8, true) == 0)
+						{
+							bFindProgram = true;
+						}
+						else if (string.Compare(entry.Name, "Config\\Config.txt", true) == 0
+							|| string.Compare(entry.Name, "Config/Config.txt", true) == 0)
+						{
+							bFindConfig = true;
+							// This reads the config entry from the same stream position, before
+							// GetNextEntry moves on.
+							this.LoadConfig(zipInputStream, entry, config);
+						}
 					}
 				}
-				zipInputStream.Close();
+				finally
+				{
+					zipInputStream.Close();
+				}
 				// An archive without Config\Config.txt is not treated as a backup, so every
 				// restore option is disabled.
 				if (bFindConfig == false)
@@ -438,90 +446,106 @@ namespace ProjectSelect
 			ZipInputStream	zipInputStream = new ZipInputStream(File.OpenRead(zip_filename));
 			ZipEntry		entry;
 
-			while ((entry = zipInputStream.GetNextEntry()) != null)
+			// The zip is closed in finally, also when a folder cannot be made or a write fails.
+			try
 			{
-				if (string.Compare(entry.Name, 0, what, 0, what.Length, true) == 0)
+				while ((entry = zipInputStream.GetNextEntry()) != null)
 				{
-					// `what` has no trailing separator, so the remainder keeps its leading
-					// separator, and `directory` should not end with one.
-					string	name = directory + entry.Name.Substring(what.Length);
-					// Entries whose path resolves outside `directory` (for example through ".."
-					// parts) are skipped silently instead of written.
-					if (IsInsideDirectory(directory, name) == false)
-						continue;
-					string	sDirectory = Path.GetDirectoryName(name);
+					if (string.Compare(entry.Name, 0, what, 0, what.Length, true) == 0)
+					{
+						// `what` has no trailing separator, so the remainder keeps its leading
+						// separator, and `directory` should not end with one.
+						string	name = directory + entry.Name.Substring(what.Length);
+						// Entries whose path resolves outside `directory` (for example through ".."
+						// parts) are skipped silently instead of written.
+						if (IsInsideDirectory(directory, name) == false)
+							continue;
+						string	sDirectory = Path.GetDirectoryName(name);
 					
-					labelStatus.Text = name;
-					labelStatus.Update();
-					// Parent folders are created per entry, because the zip may list a file before
-					// any folder entry for it.
-					if (Directory.Exists(sDirectory) == false)
-					{
-						Directory.CreateDirectory(sDirectory);
-					}
-					FileStream	outputStream;
-					// Loops until File.Create succeeds or the user chooses Ignore (skip this file)
-					// or Abort (close the zip and stop the whole restore).
-					while (true)
-					{
-						try
+						labelStatus.Text = name;
+						labelStatus.Update();
+						// Parent folders are created per entry, because the zip may list a file before
+						// any folder entry for it.
+						if (Directory.Exists(sDirectory) == false)
 						{
-							outputStream = File.Create(name);
-							break;
+							Directory.CreateDirectory(sDirectory);
 						}
-						catch( System.Exception err )
+						// A folder entry only makes its folder; it has no file to create.
+						if (entry.IsDirectory)
+							continue;
+						FileStream	outputStream;
+						// Loops until File.Create succeeds or the user chooses Ignore (skip this file)
+						// or Abort (close the zip and stop the whole restore).
+						while (true)
 						{
-							DialogResult rv;
-
-							if (NetTools.Tools.IsLangKorean())
+							try
 							{
-								rv = MessageBox.Show(string.Format("파일명={0}\n오류내용={1}", name, err.Message), "File Create Error", MessageBoxButtons.AbortRetryIgnore);
+								outputStream = File.Create(name);
+								break;
 							}
-							else
+							catch( System.Exception err )
 							{
-								if (NetTools.Tools.IsLangChinese())
+								DialogResult rv;
+
+								if (NetTools.Tools.IsLangKorean())
 								{
-									rv = MessageBox.Show(string.Format("文件名={0}\n错误内容={1}", name, err.Message), "File Create Error", MessageBoxButtons.AbortRetryIgnore);
+									rv = MessageBox.Show(string.Format("파일명={0}\n오류내용={1}", name, err.Message), "File Create Error", MessageBoxButtons.AbortRetryIgnore);
 								}
 								else
 								{
-									rv = MessageBox.Show(string.Format("Filename={0}\nError={1}", name, err.Message), "File Create Error", MessageBoxButtons.AbortRetryIgnore);
+									if (NetTools.Tools.IsLangChinese())
+									{
+										rv = MessageBox.Show(string.Format("文件名={0}\n错误内容={1}", name, err.Message), "File Create Error", MessageBoxButtons.AbortRetryIgnore);
+									}
+									else
+									{
+										rv = MessageBox.Show(string.Format("Filename={0}\nError={1}", name, err.Message), "File Create Error", MessageBoxButtons.AbortRetryIgnore);
+									}
+								}
+								if (rv == DialogResult.Ignore)
+								{
+									outputStream = null;
+									break;
+								}
+								if (rv == DialogResult.Retry)
+									continue;
+								zipInputStream.Close();
+								return false;
+							}
+						}
+						if (outputStream == null)
+							continue;
+						// Read returns 0 at the end of the current entry, not the end of the archive,
+						// so this copies exactly one file.
+						try
+						{
+							while (true)
+							{
+								int size = zipInputStream.Read(buffer, 0, buffer.Length);
+								if (size > 0)
+								{
+									outputStream.Write(buffer, 0, size);
+								}
+								else
+								{
+									break;
 								}
 							}
-							if (rv == DialogResult.Ignore)
-							{
-								outputStream = null;
-								break;
-							}
-							if (rv == DialogResult.Retry)
-								continue;
-							zipInputStream.Close();
-							return false;
 						}
-					}
-					if (outputStream == null)
-						continue;
-					// Read returns 0 at the end of the current entry, not the end of the archive,
-					// so this copies exactly one file.
-					while (true)
-					{
-						int size = zipInputStream.Read(buffer, 0, buffer.Length);
-						if (size > 0)
+						finally
 						{
-							outputStream.Write(buffer, 0, size);
+							outputStream.Close();
 						}
-						else
-						{
-							break;
-						}
+						// This is set after Close, so the final flush does not overwrite the restored
+						// timestamp.
+						File.SetLastWriteTime(name, entry.DateTime);
 					}
-					outputStream.Close();
-					// This is set after Close, so the final flush does not overwrite the restored
-					// timestamp.
-					File.SetLastWriteTime(name, entry.DateTime);
 				}
 			}
-			zipInputStream.Close();
+			finally
+			{
+				zipInputStream.Close();
+			}
 			return true;
 		}
 
@@ -847,13 +871,15 @@ namespace ProjectSelect
 							return;
 						}
 					}
-					// The order is project files, then program files, then registry. A failure in
-					// one step does not skip the later steps.
-					Restore (textBoxFilename.Text, "Project", textBoxDirProject.Text);
+					// The order is project files, then program files, then registry. An Abort at a
+					// file error stops the restore there, without the success message.
+					if (Restore (textBoxFilename.Text, "Project", textBoxDirProject.Text) == false)
+						return;
 				}
 				if (this.checkBoxRestoreProgram.Checked)
 				{
-					Restore (textBoxFilename.Text, "Program", textBoxDirProgram.Text);
+					if (Restore (textBoxFilename.Text, "Program", textBoxDirProgram.Text) == false)
+						return;
 				}
 				if (this.checkBoxRestoreRegistry.Checked)
 				{

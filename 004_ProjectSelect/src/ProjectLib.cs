@@ -672,52 +672,60 @@ namespace ProjectSelect
 					// comes first.
 					s = new ZipOutputStream(File.Create(textBoxTargetFilename.Text));
 
-					// Level 6 balances speed and size on the 0 to 9 scale.
-					s.SetLevel(6); // 0 - store only to 9 - means best compression
-
-					filename = Application.StartupPath;
-
-					// 프로젝트 압축
-					b = !checkBoxProject.Checked;
-					if(!b)
+					// The zip is closed in finally, also when a file cannot be read and the exception
+					// leaves this handler.
+					try
 					{
-						b = Directory.Exists(sProjectDir);
+						// Level 6 balances speed and size on the 0 to 9 scale.
+						s.SetLevel(6); // 0 - store only to 9 - means best compression
+
+						filename = Application.StartupPath;
+
+						// 프로젝트 압축
+						b = !checkBoxProject.Checked;
 						if(!b)
 						{
-							b = !Tools.IsLangKorean();
-							if(!b) MessageBox.Show(sProjectDir, "백업할 프로젝트 폴더가 존재하지 않습니다.\n프로젝트는 제외하고 백업합니다.");
-							else MessageBox.Show(sProjectDir, "Folder is not exist");
+							b = Directory.Exists(sProjectDir);
+							if(!b)
+							{
+								b = !Tools.IsLangKorean();
+								if(!b) MessageBox.Show("백업할 프로젝트 폴더가 존재하지 않습니다.\n프로젝트는 제외하고 백업합니다.", sProjectDir);
+								else MessageBox.Show("Folder is not exist", sProjectDir);
+							}
+							else
+							{
+								Recurse(s, sProjectDir, sProjectDir, "Project");
+							}
 						}
-						else
+
+						// 프로그램 압축
+						b = !checkBoxProgram.Checked;
+						if(!b)
 						{
-							Recurse(s, sProjectDir, sProjectDir, "Project");
+							// The program folder is zipped with itself as root, so its entries are
+							// "Program\..." relative to the startup path.
+							Recurse(s, filename, filename, "Program");
 						}
-					}
 
-					// 프로그램 압축
-					b = !checkBoxProgram.Checked;
-					if(!b)
+						// 레지스터리 압축
+						b = !checkBoxRegistry.Checked;
+						if(!b)
+						{
+							// Calls the overload that writes the registry dump into the zip, not the
+							// one that loads the project list.
+							LoadProjectListFile(s);
+						}
+
+						// 설정여부 기록
+						SaveConfig(s, sProjectTitle, sProjectDir, filename);
+
+						// Finish writes the central directory; the archive is unreadable without it.
+						s.Finish();
+					}
+					finally
 					{
-						// The program folder is zipped with itself as root, so its entries are
-						// "Program\..." relative to the startup path.
-						Recurse(s, filename, filename, "Program");
+						s.Close();
 					}
-
-					// 레지스터리 압축
-					b = !checkBoxRegistry.Checked;
-					if(!b)
-					{
-						// Calls the overload that writes the registry dump into the zip, not the
-						// one that loads the project list.
-						LoadProjectListFile(s);
-					}
-
-					// 설정여부 기록
-					SaveConfig(s, sProjectTitle, sProjectDir, filename);
-
-					// Finish writes the central directory; the archive is unreadable without it.
-					s.Finish();
-					s.Close();
 
 					b = !Tools.IsLangKorean();
 					if(!b) MessageBox.Show("백업이 성공적으로 완료되었습니다.", "백업완료");
