@@ -80,13 +80,15 @@ namespace GraphicModule
 			renderable.Clear();
 			renderable.Render(copyTarget);
 			// Encoding to PNG and reading it back turns the WPF bitmap into a GDI+ Bitmap the
-			// editor can draw.
+			// editor can draw. The decoded image is copied, as a Bitmap read from a stream needs
+			// that stream for as long as it lives, and this one is disposed here.
 			using (MemoryStream stream = new MemoryStream())
 			{
 			    BitmapEncoder encoder = new PngBitmapEncoder();
 			    encoder.Frames.Add(BitmapFrame.Create(renderable));
 			    encoder.Save(stream);
-			    return new Bitmap(stream);
+			    using (Bitmap decoded = new Bitmap(stream))
+			        return new Bitmap(decoded);
 			}
 		}
 		
@@ -113,9 +115,10 @@ namespace GraphicModule
 				GetOpticRate(out itemX, out itemY);
 				// GetOpticRate gives the screen's display scale; the preview is rendered at
 				// unscaled size and stretched back by DrawImage, e.g. 300 px wide at rate 1.5
-				// renders 200 px.
-				int renderW = (int)(csize_x / itemX);
-				int renderH = (int)(csize_y / itemY);
+				// renders 200 px. A bitmap has at least one pixel each way, also for an object
+				// smaller than the scale, such as a click without dragging.
+				int renderW = Math.Max(1, (int)(csize_x / itemX));
+				int renderH = Math.Max(1, (int)(csize_y / itemY));
 				
 				// The preview is cached and rebuilt only when the unscaled size changes, so a
 				// plain repaint does not re-render the WPF control.
