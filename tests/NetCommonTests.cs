@@ -127,7 +127,7 @@ namespace Tests
 			Assert.Equal(new[] { "Node Error: You must register NODE at Network Connection." }, Dialogs.Run(NetLib.InitDevice));
 			Node(2, 0, 0);
 			Assert.Equal(new[] { "Local Error: You not set LOCAL at Network Connection." }, Dialogs.Run(NetLib.InitDevice));
-			Node(1, 1, 0);
+			NODE_STRUCT local = Node(1, 1, 0);
 
 			NetLib.InitDevice();
 			Assert.Equal("127.0.0.1:7000", NetLib.socketNetwork1.LocalEndPoint.ToString());
@@ -139,6 +139,11 @@ namespace Tests
 			Socket primary = NetLib.socketNetwork1;
 			NetLib.UninitDevice();
 			Assert.Throws<ObjectDisposedException>(() => primary.Available);
+
+			// An address that is not on this machine cannot be bound, and InitDevice says so.
+			local.device1.ip = "192.0.2.1";
+			NetLib.headerNode.bUseDual = 0;
+			Assert.StartsWith("Socket Bind Error: Address=192.0.2.1:7000\n", Assert.Single(Dialogs.Run(NetLib.InitDevice)));
 		}
 
 		[Fact]

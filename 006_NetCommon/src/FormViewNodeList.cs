@@ -42,6 +42,7 @@ namespace NetCommon
 				{
 					components.Dispose();
 				}
+				hIconComputer.Dispose();
 			}
 			base.Dispose( disposing );
 		}

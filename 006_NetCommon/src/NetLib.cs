@@ -303,8 +303,9 @@ namespace NetCommon
 		}
 
 		/// <summary>
-		/// Creates a UDP socket bound to the local address on the server port. A bind failure is
-		/// ignored and the socket is returned unbound.
+		/// Creates a UDP socket bound to the local address on the server port. A bind failure, such
+		/// as an address that is not on this machine, is shown in a message, and the socket is
+		/// returned unbound.
 		/// </summary>
 		static Socket InitDeviceOne(string ip)
 		{
@@ -314,8 +315,9 @@ namespace NetCommon
 			{
 				socket.Bind(source);
 			}
-			catch
+			catch (System.Exception err)
 			{
+				MessageBox.Show(string.Format("Address={0}\nError={1}", source, err.Message), "Socket Bind Error");
 			}
 
 			return socket;
