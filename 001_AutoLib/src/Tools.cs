@@ -39,7 +39,7 @@ namespace NetTools
 			return new string(chars);
 		}
 
-		public static void Temp(ref int a, ref int b)
+		public static void Swap(ref int a, ref int b)
 		{
 			int t = a;
 			a = b;

@@ -104,9 +104,9 @@ namespace GraphicModule
 				// Corners may arrive reversed while dragging; swapping keeps the width and height
 				// non-negative.
 				if(x1 > x2)
-					Tools.Temp(ref x1, ref x2);
+					Tools.Swap(ref x1, ref x2);
 				if(y1 > y2)
-					Tools.Temp(ref y1, ref y2);
+					Tools.Swap(ref y1, ref y2);
 				
 				int csize_x = x2 - x1;
 				int csize_y = y2 - y1;
