@@ -62,7 +62,6 @@ namespace GraphicModule
 		// New add draw
 		public Bitmap ReMakePreviewBitmap(System.Windows.Controls.UserControl uc, int width, int height)
 		{
-			System.Windows.FrameworkElement feMain = (System.Windows.FrameworkElement)uc.Content;
 			uc.Width = width;
 			uc.Height = height;
 			// Arrange without Measure lays the control out at exactly this size so it can be
