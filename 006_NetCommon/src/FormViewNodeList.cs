@@ -139,13 +139,13 @@ namespace NetCommon
 			{
 				pNode = (NODE_STRUCT)NetLib.blockNode[i];
 
-				g.DrawIcon(hIconComputer, 5, (int)y);
+				g.DrawIcon(hIconComputer, 5, y);
 
 				buf = pNode.title;
-				g.DrawString(buf, this.Font, Brushes.Black, 50, (float)(y + 0));
+				g.DrawString(buf, this.Font, Brushes.Black, 50, y);
 
 				ConvertTypeToString(out buf, pNode.type);
-				g.DrawString(buf, this.Font, Brushes.Black, 50, (float)(y + 20));
+				g.DrawString(buf, this.Font, Brushes.Black, 50, y + 20);
 
 				Brush color;
 				if (pNode.device1.flag == 1)
@@ -167,7 +167,7 @@ namespace NetCommon
 					buf = string.Format("Primary IP:{0}", pNode.device1.ip);
 				}
 
-				g.DrawString(buf, this.Font, color, 200, (float)(y + 0));
+				g.DrawString(buf, this.Font, color, 200, y);
 	
 				if (pNode.device2.flag == 1)
 					color = Brushes.Blue;
@@ -188,7 +188,7 @@ namespace NetCommon
 					buf = string.Format("Secondary IP:{0}", pNode.device2.ip);
 				}
 
-				g.DrawString(buf, this.Font, color, 200, (float)(y + 20));
+				g.DrawString(buf, this.Font, color, 200, y + 20);
 
 				y += 50;
 			}
