@@ -25,19 +25,15 @@ namespace ProjectSelect
 		public bool CheckExistProjectDirectory(string directory)
 		{
 			FormCreateDirectory form;
-			bool b;
 
-			// b is true when the folder is missing; an existing folder returns true without
-			// prompting.
-			b = !Directory.Exists(directory);
-			if(!b) return true;
+			// An existing folder returns true without prompting.
+			if(Directory.Exists(directory)) return true;
 
 			form = new FormCreateDirectory();
 			form.sDirectory = directory;
 			form.StartPosition = FormStartPosition.CenterParent;
 			// The user must confirm creation; cancel returns false and nothing is made.
-			b = form.ShowDialog(Form.ActiveForm) == DialogResult.OK;
-			if(!b) return false;
+			if(form.ShowDialog(Form.ActiveForm) != DialogResult.OK) return false;
 			
 			try
 			{
@@ -46,15 +42,13 @@ namespace ProjectSelect
 
 			catch
 			{
-				b = !Tools.IsLangKorean();
-				if(!b)
+				if(Tools.IsLangKorean())
 				{
 					MessageBox.Show("폴더를 만들 수 없습니다.", directory);
 				}
 				else
 				{
-					b = !Tools.IsLangChinese();
-					if(!b)
+					if(Tools.IsLangChinese())
 					{
 						MessageBox.Show("不能创建文件夹。", directory);
 					}
@@ -69,14 +63,11 @@ namespace ProjectSelect
 
 			// Default files are made only when the dialog's checkbox was ticked; a failure in
 			// either returns false but leaves the folder in place.
-			b = !form.checkBoxMakeDefault.Checked;
-			if(!b)
+			if(form.checkBoxMakeDefault.Checked)
 			{
-				b = MakeDefaultGraphic(directory);
-				if(!b) return false;
+				if(!MakeDefaultGraphic(directory)) return false;
 
-				b = MakeDefaultTag(directory);
-				if(!b) return false;
+				if(!MakeDefaultTag(directory)) return false;
 			}
 			return true;
 		}
@@ -95,7 +86,6 @@ namespace ProjectSelect
 		{
 			string filename;
 			TextWriter writer;
-			bool b;
 
 			filename = string.Format("{0}\\graphic", project_dir);
 			try
@@ -105,15 +95,13 @@ namespace ProjectSelect
 
 			catch
 			{
-				b = !Tools.IsLangKorean();
-				if(!b)
+				if(Tools.IsLangKorean())
 				{
 					MessageBox.Show("폴더를 만들 수 없습니다.", filename);
 				}
 				else
 				{
-					b = !Tools.IsLangChinese();
-					if(!b)
+					if(Tools.IsLangChinese())
 					{
 						MessageBox.Show("不能创建文件夹。", filename);
 					}
@@ -127,8 +115,7 @@ namespace ProjectSelect
 
 			filename = string.Format("{0}\\graphic\\StartUp.MODX", project_dir);
 			writer = new StreamWriter(filename);
-			b = writer == null;
-			if(b)
+			if(writer == null)
 			{
 				MessageBox.Show("파일을 쓸 수 없습니다.", filename);
 				return false;
@@ -145,7 +132,6 @@ namespace ProjectSelect
 		{
 			string filename;
 			TextWriter writer;
-			bool b;
 
 			filename = string.Format("{0}\\Tag", project_dir);
 			try
@@ -155,15 +141,13 @@ namespace ProjectSelect
 
 			catch
 			{
-				b = !Tools.IsLangKorean();
-				if(!b)
+				if(Tools.IsLangKorean())
 				{
 					MessageBox.Show("폴더를 만들 수 없습니다.", filename);
 				}
 				else
 				{
-					b = !Tools.IsLangChinese();
-					if(!b)
+					if(Tools.IsLangChinese())
 					{
 						MessageBox.Show("不能创建文件夹。", filename);
 					}
@@ -177,8 +161,7 @@ namespace ProjectSelect
 
 			filename = string.Format("{0}\\Tag\\Local.tagx", project_dir);
 			writer = new StreamWriter(filename);
-			b = writer == null;
-			if(b)
+			if(writer == null)
 			{
 				MessageBox.Show("파일을 쓸 수 없습니다.", filename);
 				return false;
@@ -308,13 +291,9 @@ namespace ProjectSelect
 
 		protected override void Dispose( bool disposing )
 		{
-			bool b;
-
-			b = !disposing;
-			if(!b)
+			if(disposing)
 			{
-				b = components == null;
-				if(!b)
+				if(components != null)
 				{
 					components.Dispose();
 				}
@@ -588,38 +567,29 @@ namespace ProjectSelect
 			string name;
 			ZipOutputStream s;
 			string filename;
-			bool b;
 
 			// 260 characters is the classic Windows MAX_PATH limit for the target filename.
-			b = !TextBoxTool.CheckTextBoxLimitOver(textBoxTargetFilename, 260);
-			if(!b) return;
+			if(TextBoxTool.CheckTextBoxLimitOver(textBoxTargetFilename, 260)) return;
 			
-			// Passes when the project or program box is checked, or the registry box is; fails
-			// only when all three are unchecked.
-			b = !(!checkBoxProject.Checked && !checkBoxProgram.Checked) || checkBoxRegistry.Checked;
-			if(!b)
+			// Fails only when all three boxes are unchecked.
+			if(!checkBoxProject.Checked && !checkBoxProgram.Checked && !checkBoxRegistry.Checked)
 			{
-				b = !Tools.IsLangKorean();
-				if(!b) MessageBox.Show("백업할 항목을 적어도 하나 이상 선택해야 합니다.", "선택 오류");
+				if(Tools.IsLangKorean()) MessageBox.Show("백업할 항목을 적어도 하나 이상 선택해야 합니다.", "선택 오류");
 				else
 				{
-					b = !Tools.IsLangChinese();
-					if(!b) MessageBox.Show("请选择一个以上的备份项。", "选择错误");
+					if(Tools.IsLangChinese()) MessageBox.Show("请选择一个以上的备份项。", "选择错误");
 					else MessageBox.Show("CheckBox not checked.", "Check Needed");
 				}
 				return;
 			}
 			else
 			{
-				b = !(textBoxTargetFilename.Text.Length == 0);
-				if(!b)
+				if(textBoxTargetFilename.Text.Length == 0)
 				{
-					b = !Tools.IsLangKorean();
-					if(!b) MessageBox.Show("백업 파일명을 입력해야 합니다.", "입력 오류");
+					if(Tools.IsLangKorean()) MessageBox.Show("백업 파일명을 입력해야 합니다.", "입력 오류");
 					else
 					{
-						b = !Tools.IsLangChinese();
-						if(!b) MessageBox.Show("请输入备份文件名。", "输入错误");
+						if(Tools.IsLangChinese()) MessageBox.Show("请输入备份文件名。", "输入错误");
 						else MessageBox.Show("You must input the backup filename", "Input error");
 					}
 					
@@ -627,47 +597,38 @@ namespace ProjectSelect
 				}
 				else
 				{
-					b = !File.Exists(textBoxTargetFilename.Text);
-					if(!b)
+					if(File.Exists(textBoxTargetFilename.Text))
 					{
-						b = !Tools.IsLangKorean();
-						if(!b)
+						if(Tools.IsLangKorean())
 						{
-							b = MessageBox.Show("백업할 파일명이 이미 존재합니다.\n기존 파일에 덮어쓸까요?", textBoxTargetFilename.Text, MessageBoxButtons.YesNo) != DialogResult.Yes;
-							if(b) return;
+							if(MessageBox.Show("백업할 파일명이 이미 존재합니다.\n기존 파일에 덮어쓸까요?", textBoxTargetFilename.Text, MessageBoxButtons.YesNo) != DialogResult.Yes) return;
 						}
 						else
 						{
-							b = !Tools.IsLangChinese();
-							if(!b)
+							if(Tools.IsLangChinese())
 							{
-								b = MessageBox.Show("要备份的文件名已存在。\n是否替换现有的?", textBoxTargetFilename.Text, MessageBoxButtons.YesNo) != DialogResult.Yes;
-								if(b) return;
+								if(MessageBox.Show("要备份的文件名已存在。\n是否替换现有的?", textBoxTargetFilename.Text, MessageBoxButtons.YesNo) != DialogResult.Yes) return;
 							}
 							else
 							{
-								b = MessageBox.Show("File is already exist.\nOverwrite to file?", textBoxTargetFilename.Text, MessageBoxButtons.YesNo) != DialogResult.Yes;
-								if(b) return;
+								if(MessageBox.Show("File is already exist.\nOverwrite to file?", textBoxTargetFilename.Text, MessageBoxButtons.YesNo) != DialogResult.Yes) return;
 							}
 						}
 					}
 
 					// This check runs after the overwrite prompt, so a name with invalid
 					// characters can reach File.Exists first.
-					b = textBoxTargetFilename.Text.IndexOfAny(Path.GetInvalidPathChars()) == -1;
-					if(!b)
+					if(textBoxTargetFilename.Text.IndexOfAny(Path.GetInvalidPathChars()) != -1)
 					{
-						b = !Tools.IsLangKorean();
-						if(!b) MessageBox.Show("파일명에 잘못된 문자가 있습니다.", "파일명에 오류");
+						if(Tools.IsLangKorean()) MessageBox.Show("파일명에 잘못된 문자가 있습니다.", "파일명에 오류");
 						else MessageBox.Show("The filename contains invalid char", "Filename error");
 						return;
 					}
 
 					name = Path.GetDirectoryName(textBoxTargetFilename.Text);
-					b = Directory.Exists(name);
 					// GetDirectoryName returns empty for a bare filename, in which case no folder
 					// is created and the zip goes to the current directory.
-					if(!b && !string.IsNullOrEmpty(name)) Directory.CreateDirectory(name);
+					if(!Directory.Exists(name) && !string.IsNullOrEmpty(name)) Directory.CreateDirectory(name);
 					// File.Create truncates an existing file, which is why the overwrite prompt
 					// comes first.
 					s = new ZipOutputStream(File.Create(textBoxTargetFilename.Text));
@@ -682,14 +643,11 @@ namespace ProjectSelect
 						filename = Application.StartupPath;
 
 						// 프로젝트 압축
-						b = !checkBoxProject.Checked;
-						if(!b)
+						if(checkBoxProject.Checked)
 						{
-							b = Directory.Exists(sProjectDir);
-							if(!b)
+							if(!Directory.Exists(sProjectDir))
 							{
-								b = !Tools.IsLangKorean();
-								if(!b) MessageBox.Show("백업할 프로젝트 폴더가 존재하지 않습니다.\n프로젝트는 제외하고 백업합니다.", sProjectDir);
+								if(Tools.IsLangKorean()) MessageBox.Show("백업할 프로젝트 폴더가 존재하지 않습니다.\n프로젝트는 제외하고 백업합니다.", sProjectDir);
 								else MessageBox.Show("Folder is not exist", sProjectDir);
 							}
 							else
@@ -699,8 +657,7 @@ namespace ProjectSelect
 						}
 
 						// 프로그램 압축
-						b = !checkBoxProgram.Checked;
-						if(!b)
+						if(checkBoxProgram.Checked)
 						{
 							// The program folder is zipped with itself as root, so its entries are
 							// "Program\..." relative to the startup path.
@@ -708,8 +665,7 @@ namespace ProjectSelect
 						}
 
 						// 레지스터리 압축
-						b = !checkBoxRegistry.Checked;
-						if(!b)
+						if(checkBoxRegistry.Checked)
 						{
 							// Calls the overload that writes the registry dump into the zip, not the
 							// one that loads the project list.
@@ -727,12 +683,10 @@ namespace ProjectSelect
 						s.Close();
 					}
 
-					b = !Tools.IsLangKorean();
-					if(!b) MessageBox.Show("백업이 성공적으로 완료되었습니다.", "백업완료");
+					if(Tools.IsLangKorean()) MessageBox.Show("백업이 성공적으로 완료되었습니다.", "백업완료");
 					else
 					{
-						b = !Tools.IsLangChinese();
-						if(!b) MessageBox.Show("成功地完成了备份。", "备份完成");
+						if(Tools.IsLangChinese()) MessageBox.Show("成功地完成了备份。", "备份完成");
 						else MessageBox.Show("Backup finished.", "O.K");
 					}
 					labelStatus.Text = "";
@@ -759,10 +713,8 @@ namespace ProjectSelect
 			Byte[] bytes;
 			string[] strings;
 			string[] subnames;
-			bool b;
 			
-			b = key != null;
-			if(b)
+			if(key != null)
 			{
 				Tab(writer, depth);
 				// Each key is written as a BEGIN,name line, its values, its subkeys one tab
@@ -777,8 +729,7 @@ namespace ProjectSelect
 					Tab(writer, depth+1);
 					// GetValue returns byte[] for binary and string[] for multi-string values;
 					// every other kind is written through ToString on one line.
-					b = val.GetType() == typeof(Byte[]);
-					if(b)
+					if(val.GetType() == typeof(Byte[]))
 					{
 						writer.Write("VALUE,{0},{1},", val.GetType(), value[i]);
 						bytes = (Byte[])val;
@@ -792,8 +743,7 @@ namespace ProjectSelect
 					}
 					else
 					{
-						b = val.GetType() == typeof(string[]);
-						if(b)
+						if(val.GetType() == typeof(string[]))
 						{
 							writer.Write("VALUE,{0},{1},", val.GetType(), value[i]);
 							strings = (string[])val;
