@@ -566,7 +566,7 @@ namespace ProjectSelect
 		{
 			string name;
 			ZipOutputStream s;
-			string filename;
+			string dir_program;
 
 			// 260 characters is the classic Windows MAX_PATH limit for the target filename.
 			if(TextBoxTool.CheckTextBoxLimitOver(textBoxTargetFilename, 260)) return;
@@ -640,7 +640,7 @@ namespace ProjectSelect
 						// Level 6 balances speed and size on the 0 to 9 scale.
 						s.SetLevel(6); // 0 - store only to 9 - means best compression
 
-						filename = Application.StartupPath;
+						dir_program = Application.StartupPath;
 
 						// 프로젝트 압축
 						if(checkBoxProject.Checked)
@@ -661,19 +661,17 @@ namespace ProjectSelect
 						{
 							// The program folder is zipped with itself as root, so its entries are
 							// "Program\..." relative to the startup path.
-							Recurse(s, filename, filename, "Program");
+							Recurse(s, dir_program, dir_program, "Program");
 						}
 
 						// 레지스터리 압축
 						if(checkBoxRegistry.Checked)
 						{
-							// Calls the overload that writes the registry dump into the zip, not the
-							// one that loads the project list.
-							LoadProjectListFile(s);
+							BackUpRegistry(s);
 						}
 
 						// 설정여부 기록
-						SaveConfig(s, sProjectTitle, sProjectDir, filename);
+						SaveConfig(s, sProjectTitle, sProjectDir, dir_program);
 
 						// Finish writes the central directory; the archive is unreadable without it.
 						s.Finish();
@@ -797,7 +795,7 @@ namespace ProjectSelect
 			s.Write(buffer, 0, buffer.Length);
 		}
 
-		public void LoadProjectListFile(ZipOutputStream s)
+		public void BackUpRegistry(ZipOutputStream s)
 		{
 			string subkey_name;
 			
