@@ -516,9 +516,9 @@ namespace RegisterNetDll
 			// form runs; Main always passes the args array.
 			if ( (sArgs.Length > 0) && (string.Compare(sArgs[0],"Auto",true)==0))
 			{
-				bool bResult = RegisterAll();
+				bool anyFailed = RegisterAll();
 
-				if ( bResult == false )
+				if ( anyFailed == false )
 					this.Close();
 			}
 		}
