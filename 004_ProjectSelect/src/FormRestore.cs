@@ -509,7 +509,6 @@ namespace ProjectSelect
 								}
 								if (rv == DialogResult.Retry)
 									continue;
-								zipInputStream.Close();
 								return false;
 							}
 						}
